@@ -8,9 +8,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.WebPartPages;
-using Microsoft.SharePoint.Utilities;
 
 using EvneBex.SharePoint.CamlQuery;
 
@@ -371,7 +369,7 @@ namespace EvneBex.SharePoint.SmartQuery
             cell.Attributes.Add("style", "width: " + cols.ToString() + "%; ");
             cell.Attributes.Add("nowrap", "true");
             
-            QueryControl fieldControl = new QueryControl();
+            QueryControlField fieldControl = new QueryControlField();
             // This ID keeps the control's postback state tied to its field name across requests.
             fieldControl.ID = "ft_" + field;
             fieldControl.FieldName = field;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Web.UI.WebControls.WebParts;
 using System.Xml.Serialization;
 using System.Web.UI;
-using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebPartPages;
 using System.Xml.XPath;
 using System.Web.UI.WebControls;

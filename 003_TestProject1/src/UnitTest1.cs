@@ -10,6 +10,35 @@ namespace TestProject1 {
 
 		}
 
+		// Fills the stand-in site's list "Notice" once, through the object model's own calls.
+		[ClassInitialize]
+		public static void FillNotice(TestContext context) {
+			SPWeb web = new SPSite("http://portal.example:81").RootWeb;
+			web.Lists.Add("Notice", "", SPListTemplateType.GenericList);
+			SPList list = web.Lists["Notice"];
+			list.Fields.Add("Body", SPFieldType.Note, false);
+			list.Fields.Add("Field1", SPFieldType.Text, false);
+			foreach (string[] names in new[] { new[] { "Title", "标题" }, new[] { "Body", "正文" }, new[] { "Modified", "修改时间" } }) {
+				SPField field = list.Fields.GetField(names[0]);
+				field.Title = names[1];
+				field.Update();
+			}
+			object[][] items = {
+				new object[] { "Test2", "Second Test", "test2", 3 },
+				new object[] { "Test1", "About Test1", "test1", 2 },
+				new object[] { "Notice", "Plain", null, -5 },
+				new object[] { "Test3", "Third", "b", 4 },
+			};
+			foreach (object[] values in items) {
+				SPListItem item = list.Items.Add();
+				item["Title"] = values[0];
+				item["Body"] = values[1];
+				item["Field1"] = values[2];
+				item["Modified"] = DateTime.Now.AddDays((int)values[3]);
+				item.Update();
+			}
+		}
+
 		[TestMethod]
 		public void TestBasicQuery() {
 			// Each test opens a live site and reads the list's current items, so the expected
