@@ -244,7 +244,7 @@ namespace EvneBex.SharePoint.SmartQuery
 			// colour.
 			valColumnsNum.Style["color"] = "";
 			cell = AddCell(tblContent, valColumnsNum);
-			valColumnsNumReq = SetUpRequiredFieldValidator(txtColumnsNum, "您必须输入介于3和6之间的整数");
+			valColumnsNumReq = SetUpRequiredFieldValidator(txtColumnsNum, "您必须输入介于1和6之间的整数");
 			cell.Controls.Add(valColumnsNumReq);
 
 			AddCell(tblContent, new ToolPartItemSeparator());
@@ -525,8 +525,7 @@ namespace EvneBex.SharePoint.SmartQuery
 		}
 
 		/// <summary>
-		/// Only checks boxes, never clears them. It is a substring match, so a title inside a
-		/// longer saved title also counts.
+		/// Only checks boxes, never clears them. A title counts when it is one of the saved entries.
 		/// </summary>
 		public void SetSelectedFields(string selectedFields)
 		{
@@ -539,8 +538,8 @@ namespace EvneBex.SharePoint.SmartQuery
 					Label label = row.Cells[2].Controls[0] as Label;
 					if (!String.IsNullOrEmpty(selectedFields))
 					{
-						// Example: saved "Due Date" also checks a column titled "Date".
-						if (selectedFields.Contains(label.Text))
+						// Whole entries only: saved "Due Date" does not check a column titled "Date".
+						if (Array.IndexOf(selectedFields.Split(ListQueryWebPart.s_CommaSeparator), label.Text) >= 0)
 						{
 							cb.Checked = true;
 						}
