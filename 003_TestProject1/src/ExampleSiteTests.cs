@@ -62,16 +62,21 @@ namespace TestProject1 {
 		const string All = "Meeting notice;Network maintenance;Holiday notice;Canteen menu";
 		const string NotFound = "未找到符合查询条件的记录。";
 
-		[TestMethod]
-		public void ListQueryWebPartFiltersTheListView() {
-			string page = Get("AllItems.aspx");
-			Assert.AreEqual(All, Titles(page));
-			Assert.AreEqual("Meeting notice;Holiday notice", Titles(Post("AllItems.aspx", page, "ft_Title$ctl00$TextField", "notice", "btnSearches", "查询")));
-			Assert.AreEqual("Meeting notice", Titles(Post("AllItems.aspx", page, "ft_Title$ctl00$TextField", "notice", "ft_Body$ctl00$TextField", "FRIDAY", "btnSearches", "查询")));
-			string none = Post("AllItems.aspx", page, "ft_Title$ctl00$TextField", "xyz", "btnSearches", "查询");
+		// Searches the page: one value, two values ANDed, a value matching nothing, no value.
+		static void AssertSearches(string page, string title, string body, string search) {
+			string form = Get(page);
+			Assert.AreEqual(All, Titles(form));
+			Assert.AreEqual("Meeting notice;Holiday notice", Titles(Post(page, form, title, "notice", search, "查询")));
+			Assert.AreEqual("Meeting notice", Titles(Post(page, form, title, "notice", body, "FRIDAY", search, "查询")));
+			string none = Post(page, form, body, "zzz", search, "查询");
 			Assert.AreEqual("", Titles(none));
 			StringAssert.Contains(none, NotFound);
-			Assert.AreEqual(All, Titles(Post("AllItems.aspx", page, "btnSearches", "查询")));
+			Assert.AreEqual(All, Titles(Post(page, form, search, "查询")));
+		}
+
+		[TestMethod]
+		public void ListQueryWebPartFiltersTheListView() {
+			AssertSearches("AllItems.aspx", "ft_Title$ctl00$TextField", "ft_Body$ctl00$TextField", "btnSearches");
 		}
 
 		[TestMethod]
@@ -91,14 +96,7 @@ namespace TestProject1 {
 
 		[TestMethod]
 		public void SmartQueryWebPartFiltersTheXsltListView() {
-			string page = Get("Smart.aspx");
-			Assert.AreEqual(All, Titles(page));
-			Assert.AreEqual("Meeting notice;Holiday notice", Titles(Post("Smart.aspx", page, "QueryTitle$ctl00$TextField", "notice", "$Search", "查询")));
-			Assert.AreEqual("Holiday notice", Titles(Post("Smart.aspx", page, "QueryTitle$ctl00$TextField", "notice", "QueryBody$ctl00$TextField", "monday", "$Search", "查询")));
-			string none = Post("Smart.aspx", page, "QueryBody$ctl00$TextField", "zzz", "$Search", "查询");
-			Assert.AreEqual("", Titles(none));
-			StringAssert.Contains(none, NotFound);
-			Assert.AreEqual(All, Titles(Post("Smart.aspx", page, "$Search", "查询")));
+			AssertSearches("Smart.aspx", "QueryTitle$ctl00$TextField", "QueryBody$ctl00$TextField", "$Search");
 		}
 
 		[TestMethod]
