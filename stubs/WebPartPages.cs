@@ -257,7 +257,8 @@ namespace Microsoft.SharePoint.WebPartPages
             doc.LoadXml(SchemaXml);
             XmlNode viewFields = doc.DocumentElement.SelectSingleNode("ViewFields");
             SPQuery query = new SPQuery { Query = doc.DocumentElement.SelectSingleNode("Query").InnerXml, ViewFields = viewFields.InnerXml };
-            SPListItemCollection items = List.GetItems(query);
+            SPList list = List;
+            SPListItemCollection items = list.GetItems(query);
             if (items.Count == 0)
             {
                 XmlNode viewEmpty = doc.DocumentElement.SelectSingleNode("ViewEmpty");
@@ -267,7 +268,7 @@ namespace Microsoft.SharePoint.WebPartPages
 
             string[] names = viewFields.ChildNodes.Cast<XmlElement>().Select(f => f.GetAttribute("Name")).ToArray();
             writer.Write("<table class=\"ms-listviewtable\"><tr>");
-            foreach (string name in names) writer.Write("<th>" + HttpUtility.HtmlEncode(List.Fields.GetFieldByInternalName(name).Title) + "</th>");
+            foreach (string name in names) writer.Write("<th>" + HttpUtility.HtmlEncode(list.Fields.GetFieldByInternalName(name).Title) + "</th>");
             foreach (SPListItem item in items)
                 writer.Write("</tr><tr>" + string.Concat(names.Select(name => "<td>" + HttpUtility.HtmlEncode(Convert.ToString(item[name])) + "</td>")));
             writer.Write("</tr></table>");
