@@ -199,11 +199,11 @@ namespace Microsoft.SharePoint
 
         public Guid ID { get; private set; }
 
-        public StringCollection ViewFields
+        public SPViewFieldCollection ViewFields
         {
             get
             {
-                StringCollection fields = new StringCollection();
+                SPViewFieldCollection fields = new SPViewFieldCollection();
                 fields.AddRange(list.Fields.Where(f => !f.Hidden).Select(f => f.InternalName).ToArray());
                 return fields;
             }
@@ -216,6 +216,14 @@ namespace Microsoft.SharePoint
                 string fieldRefs = string.Concat(ViewFields.Cast<string>().Select(name => "<FieldRef Name=\"" + name + "\" />"));
                 return "<View><Query /><ViewFields>" + fieldRefs + "</ViewFields><ViewEmpty /></View>";
             }
+        }
+    }
+
+    public class SPViewFieldCollection : StringCollection
+    {
+        public bool Exists(string internalName)
+        {
+            return Contains(internalName);
         }
     }
 

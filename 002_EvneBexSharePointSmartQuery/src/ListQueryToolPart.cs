@@ -84,28 +84,45 @@ namespace EvneBex.SharePoint.SmartQuery
 				SPList CurrentList = _currentList;
 				ListViewWebPart LVWP = null;
 				SPView spView = null;
-				// Takes the view from the first ListViewWebPart on the page and stops there. An
-				// XsltListViewWebPart is read through reflection and does not stop the loop, so a
-				// later matching part replaces its view.
+				// Takes the view from the first ListViewWebPart of the current list on the page and
+				// stops there. An XsltListViewWebPart is read through reflection and does not stop
+				// the loop, so a later matching part replaces its view. Views of other lists are
+				// skipped.
+				string listIDString = "{" + CurrentList.ID.ToString() + "}";
 				foreach (System.Web.UI.WebControls.WebParts.WebPart part in WebPartManager.WebParts)
 				{
 					if (part.GetType() == typeof(ListViewWebPart))
 					{
 						LVWP = part as ListViewWebPart;
+						if (string.Compare(LVWP.ListName, listIDString, true) != 0)
+							continue;
 						spView = CurrentList.Views[new Guid(LVWP.ViewGuid)];
 						break;
 					}
 					else if (part.GetType().Name == "XsltListViewWebPart")
 					{
+						if (string.Compare(Convert.ToString(part.GetType().GetProperty("ListName").GetValue(part, null)), listIDString, true) != 0)
+							continue;
 						object guid = part.GetType().GetProperty("ViewGuid").GetValue(part, null);
 						spView = CurrentList.Views[new Guid(guid.ToString())];
 					}
 				}
 				if (spView != null)
 				{
-					// The checkbox group gets one position per view field, so each position
-					// drop-down offers 1 to that count.
-					tblFieldCheck = new FieldCheckBoxGroup(spView.ViewFields.Count);
+					// The checkbox group gets one position per row: one per view field and one per
+					// saved column no longer in the view, so each position drop-down offers 1 to that
+					// count.
+					int positions = spView.ViewFields.Count;
+					if (webPart.SelectedFields != null)
+					{
+						foreach (string fieldTitle in webPart.SelectedFields.Split(ListQueryWebPart.s_CommaSeparator))
+						{
+							if (CurrentList.Fields.ContainsField(fieldTitle) && !CurrentList.Fields.GetField(fieldTitle).Hidden
+								&& !spView.ViewFields.Exists(CurrentList.Fields.GetField(fieldTitle).InternalName))
+								positions++;
+						}
+					}
+					tblFieldCheck = new FieldCheckBoxGroup(positions);
 
 					string[] selectedFields = null;
 					if (webPart.SelectedFields != null)
@@ -429,7 +446,7 @@ namespace EvneBex.SharePoint.SmartQuery
 
 			System.Web.UI.WebControls.Label lab = new global::System.Web.UI.WebControls.Label();
 			lab.Text = field.Title;
-			lab.Attributes.Add("FOR", cellCB.ID);
+			lab.AssociatedControlID = cb.ID;
 			cellField.Controls.Add(lab);
 			row.Controls.Add(cellField);
 
@@ -525,7 +542,7 @@ namespace EvneBex.SharePoint.SmartQuery
 		}
 
 		/// <summary>
-		/// Only checks boxes, never clears them. A title counts when it is one of the saved entries.
+		/// Checks the boxes whose title is one of the saved entries and clears the others.
 		/// </summary>
 		public void SetSelectedFields(string selectedFields)
 		{
@@ -536,6 +553,7 @@ namespace EvneBex.SharePoint.SmartQuery
 				{
 					CheckBox cb = ctrl as CheckBox;
 					Label label = row.Cells[2].Controls[0] as Label;
+					cb.Checked = false;
 					if (!String.IsNullOrEmpty(selectedFields))
 					{
 						// Whole entries only: saved "Due Date" does not check a column titled "Date".

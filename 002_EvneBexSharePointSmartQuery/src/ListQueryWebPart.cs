@@ -131,9 +131,8 @@ namespace EvneBex.SharePoint.SmartQuery
                     Controls.Add(this.tbSimpleSearch);
                     this.tbSimpleSearch.Controls.Clear();
 
-                    // Empty entries, for example from a trailing ';', still produce a label and a
-                    // field control.
-                    string[] fields = SelectedFields.Split(s_CommaSeparator);
+                    // Empty entries, for example from a trailing ';', are skipped.
+                    string[] fields = SelectedFields.Split(s_CommaSeparator, StringSplitOptions.RemoveEmptyEntries);
                     TableRow searchTr = new TableRow();
                     int cols = 0;
                     foreach (string fld in fields)

@@ -49,8 +49,10 @@ namespace EvneBex.SharePoint.SmartQuery
                 }
                 else if (part.GetType().Name == "XsltListViewWebPart")
                 {
-                    // An XSLT view is not checked against the current list, so the first one on
-                    // the page is changed whatever list it shows.
+                    // skip XSLT list views of other lists, read through reflection like the rest
+                    if (string.Compare(Convert.ToString(part.GetType().GetProperty("ListName").GetValue(part, null)), listIDString, true) != 0)
+                        continue;
+
                     XsltListViewWebPartQueryManager manager = new XsltListViewWebPartQueryManager(part, curList);
 
                     if (string.IsNullOrEmpty(qxml))

@@ -1,4 +1,7 @@
 using System;
+using System.Linq;
+using System.Web.UI;
+using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Xml;
 using EvneBex.SharePoint.CamlQuery;
@@ -6,6 +9,7 @@ using EvneBex.SharePoint.SmartQuery;
 using Microsoft.SharePoint;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using ListViewWebPart = Microsoft.SharePoint.WebPartPages.ListViewWebPart;
+using XsltListViewWebPart = Microsoft.SharePoint.WebPartPages.XsltListViewWebPart;
 
 namespace TestProject1 {
 	// The rules beneath the jobs: the CAML the library writes, the query manager's schema edits and the
@@ -40,9 +44,12 @@ namespace TestProject1 {
 		[TestMethod]
 		public void QueryManagerReplacesTheWhereOfTheFirstListViewOfTheList() {
 			SPList list = NewList("Shown");
-			ListViewWebPart other = View(NewList("Other")), first = View(list), second = View(list);
+			SPList otherList = NewList("Other");
+			ListViewWebPart other = View(otherList), first = View(list), second = View(list);
+			XsltListViewWebPart otherXslt = new XsltListViewWebPart { ListName = other.ListName, ViewGuid = other.ViewGuid, XmlDefinition = Schema };
 			string where = "<Where><Contains><FieldRef Name=\"Title\" /><Value Type=\"Text\">x</Value></Contains></Where>";
-			ListWebPartQueryManager.ChangeWebPartsQuery(list, new WebPartCollection(new WebPart[] { other, first, second }), where);
+			ListWebPartQueryManager.ChangeWebPartsQuery(list, new WebPartCollection(new WebPart[] { otherXslt, other, first, second }), where);
+			Assert.AreEqual(Schema, otherXslt.XmlDefinition);
 			Assert.AreEqual(Schema, other.ListViewXml);
 			Assert.AreEqual(Schema, second.ListViewXml);
 			XmlDocument doc = new XmlDocument();
@@ -52,15 +59,22 @@ namespace TestProject1 {
 		}
 
 		[TestMethod]
-		public void FieldCheckBoxGroupChecksWholeSavedTitlesOnly() {
+		public void FieldCheckBoxGroupChecksExactlyTheSavedTitles() {
 			SPList list = NewList("Dates");
 			list.Fields.Add("Date", SPFieldType.DateTime, false);
 			list.Fields.Add("Due Date", SPFieldType.DateTime, false);
 			FieldCheckBoxGroup group = new FieldCheckBoxGroup(2);
-			group.AddCheckField(list.Fields.GetField("Date"));
+			group.AddCheckField(list.Fields.GetField("Date"), true);
 			group.AddCheckField(list.Fields.GetField("Due Date"));
 			group.SetSelectedFields("Title;Due Date");
 			Assert.AreEqual("Due Date", group.GetSelectedFields());
+		}
+
+		[TestMethod]
+		public void ListQueryWebPartSkipsBlankSelectedFields() {
+			ListQueryWebPart part = new ListQueryWebPart { SelectedFields = "Title;;Body;" };
+			Table panel = (Table)part.Controls[0];
+			Assert.AreEqual("Title: ;Body: ", string.Join(";", panel.Rows[0].Cells.Cast<TableCell>().Select(cell => cell.Controls[0]).OfType<LiteralControl>().Select(label => label.Text)));
 		}
 	}
 }
