@@ -117,8 +117,10 @@ namespace EvneBex.SharePoint.SmartQuery
 					{
 						foreach (string fieldTitle in webPart.SelectedFields.Split(ListQueryWebPart.s_CommaSeparator))
 						{
-							if (CurrentList.Fields.ContainsField(fieldTitle) && !CurrentList.Fields.GetField(fieldTitle).Hidden
-								&& !spView.ViewFields.Exists(CurrentList.Fields.GetField(fieldTitle).InternalName))
+							if (!CurrentList.Fields.ContainsField(fieldTitle))
+								continue;
+							SPField field = CurrentList.Fields.GetField(fieldTitle);
+							if (!field.Hidden && !spView.ViewFields.Exists(field.InternalName))
 								positions++;
 						}
 					}

@@ -44,8 +44,7 @@ namespace TestProject1 {
 		[TestMethod]
 		public void QueryManagerReplacesTheWhereOfTheFirstListViewOfTheList() {
 			SPList list = NewList("Shown");
-			SPList otherList = NewList("Other");
-			ListViewWebPart other = View(otherList), first = View(list), second = View(list);
+			ListViewWebPart other = View(NewList("Other")), first = View(list), second = View(list);
 			XsltListViewWebPart otherXslt = new XsltListViewWebPart { ListName = other.ListName, ViewGuid = other.ViewGuid, XmlDefinition = Schema };
 			string where = "<Where><Contains><FieldRef Name=\"Title\" /><Value Type=\"Text\">x</Value></Contains></Where>";
 			ListWebPartQueryManager.ChangeWebPartsQuery(list, new WebPartCollection(new WebPart[] { otherXslt, other, first, second }), where);
