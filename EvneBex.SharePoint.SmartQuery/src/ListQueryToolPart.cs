@@ -115,7 +115,7 @@ namespace EvneBex.SharePoint.SmartQuery
 					int positions = spView.ViewFields.Count;
 					if (webPart.SelectedFields != null)
 					{
-						foreach (string fieldTitle in webPart.SelectedFields.Split(ListQueryWebPart.s_CommaSeparator))
+						foreach (string fieldTitle in webPart.SelectedFields.Split(ListQueryWebPart.s_FieldSeparator))
 						{
 							if (!CurrentList.Fields.ContainsField(fieldTitle))
 								continue;
@@ -132,7 +132,7 @@ namespace EvneBex.SharePoint.SmartQuery
 
 						// Saved columns come first, checked, in their saved order. Titles no
 						// longer in the list and hidden fields are skipped.
-						selectedFields = webPart.SelectedFields.Split(ListQueryWebPart.s_CommaSeparator);
+						selectedFields = webPart.SelectedFields.Split(ListQueryWebPart.s_FieldSeparator);
 
 						foreach (string fieldTitle in selectedFields)
 						{
@@ -559,7 +559,7 @@ namespace EvneBex.SharePoint.SmartQuery
 					if (!String.IsNullOrEmpty(selectedFields))
 					{
 						// Whole entries only: saved "Due Date" does not check a column titled "Date".
-						if (Array.IndexOf(selectedFields.Split(ListQueryWebPart.s_CommaSeparator), label.Text) >= 0)
+						if (Array.IndexOf(selectedFields.Split(ListQueryWebPart.s_FieldSeparator), label.Text) >= 0)
 						{
 							cb.Checked = true;
 						}
@@ -603,7 +603,7 @@ namespace EvneBex.SharePoint.SmartQuery
 				}
 				else
 				{
-					fields += new string(ListQueryWebPart.s_CommaSeparator) + field.FieldName;
+					fields += new string(ListQueryWebPart.s_FieldSeparator) + field.FieldName;
 				}
 			}
 

@@ -25,7 +25,7 @@ namespace EvneBex.SharePoint.SmartQuery
         /// Separator used to split SelectedFields. It is a semicolon, so entries must be separated
         /// by ';' even though the property description shows '|'.
         /// </summary>
-        internal static char[] s_CommaSeparator = new char[] { ';' };// 默认列名分隔符
+        internal static char[] s_FieldSeparator = new char[] { ';' };// 默认列名分隔符
 
         public ListQueryWebPart()
         {
@@ -132,7 +132,7 @@ namespace EvneBex.SharePoint.SmartQuery
                     this.tbSimpleSearch.Controls.Clear();
 
                     // Empty entries, for example from a trailing ';', are skipped.
-                    string[] fields = SelectedFields.Split(s_CommaSeparator, StringSplitOptions.RemoveEmptyEntries);
+                    string[] fields = SelectedFields.Split(s_FieldSeparator, StringSplitOptions.RemoveEmptyEntries);
                     TableRow searchTr = new TableRow();
                     int cols = 0;
                     foreach (string fld in fields)
