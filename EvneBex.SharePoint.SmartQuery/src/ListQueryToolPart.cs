@@ -365,11 +365,11 @@ namespace EvneBex.SharePoint.SmartQuery
 		private void CreateHeader()
 		{
 			// Create table header:
-			TableRow headerRow = new global::System.Web.UI.WebControls.TableRow();
+			TableRow headerRow = new TableRow();
 
 			TableCell cellVis = CreateFieldCell();
-			cellVis.HorizontalAlign = global::System.Web.UI.WebControls.HorizontalAlign.Center;
-			cellVis.VerticalAlign = global::System.Web.UI.WebControls.VerticalAlign.Top;
+			cellVis.HorizontalAlign = HorizontalAlign.Center;
+			cellVis.VerticalAlign = VerticalAlign.Top;
 			cellVis.Attributes.Add("nowrap", "true");
 			cellVis.Controls.Add(new HeaderTextControl("显示"));
 			headerRow.Controls.Add(cellVis);
@@ -377,13 +377,13 @@ namespace EvneBex.SharePoint.SmartQuery
 			headerRow.Controls.Add(CreateSeperatorCell());
 
 			TableCell cellName = CreateFieldCell();
-			cellName.VerticalAlign = global::System.Web.UI.WebControls.VerticalAlign.Top;
+			cellName.VerticalAlign = VerticalAlign.Top;
 			cellName.Controls.Add(new HeaderTextControl("栏名"));
 			headerRow.Controls.Add(cellName);
 
 			TableCell cellLoc = CreateFieldCell();
-			cellLoc.HorizontalAlign = global::System.Web.UI.WebControls.HorizontalAlign.Center;
-			cellLoc.VerticalAlign = global::System.Web.UI.WebControls.VerticalAlign.Top;
+			cellLoc.HorizontalAlign = HorizontalAlign.Center;
+			cellLoc.VerticalAlign = VerticalAlign.Top;
 			cellLoc.Attributes.Add("nowrap", "true");
 			cellLoc.Controls.Add(new HeaderTextControl("位置"));
 			headerRow.Controls.Add(cellLoc);
@@ -396,7 +396,7 @@ namespace EvneBex.SharePoint.SmartQuery
 
 		internal static TableCell CreateFieldCell()
 		{
-			TableCell cell = new global::System.Web.UI.WebControls.TableCell();
+			TableCell cell = new TableCell();
 
 
 			return cell;
@@ -405,17 +405,17 @@ namespace EvneBex.SharePoint.SmartQuery
 
 		internal static TableCell CreateSeperatorCell()
 		{
-			TableCell cell = new global::System.Web.UI.WebControls.TableCell();
+			TableCell cell = new TableCell();
 			cell.Attributes.Add("width", "10");
-			cell.Controls.Add(new global::System.Web.UI.LiteralControl("&nbsp;"));
+			cell.Controls.Add(new LiteralControl("&nbsp;"));
 
 			return cell;
 		}
 
 		public void AddSeparatorItem()
 		{
-			TableRow separatorRow = new global::System.Web.UI.WebControls.TableRow();
-			global::System.Web.UI.WebControls.TableCell separatorCell = new global::System.Web.UI.WebControls.TableCell();
+			TableRow separatorRow = new TableRow();
+			TableCell separatorCell = new TableCell();
 
 			separatorCell.Attributes.Add("colspan", "5");
 			separatorCell.Controls.Add(new ToolPartItemSeparator());
@@ -429,13 +429,13 @@ namespace EvneBex.SharePoint.SmartQuery
 			// _index starts at -1, so the first field gets position 0. Drop-down IDs ViewOrder0..n
 			// must run without gaps for the Reorder script.
 			_index++;
-			TableRow row = new global::System.Web.UI.WebControls.TableRow();
+			TableRow row = new TableRow();
 
 			TableCell cellCB = CreateFieldCell();
-			cellCB.HorizontalAlign = global::System.Web.UI.WebControls.HorizontalAlign.Center;
-			cellCB.VerticalAlign = global::System.Web.UI.WebControls.VerticalAlign.Top;
+			cellCB.HorizontalAlign = HorizontalAlign.Center;
+			cellCB.VerticalAlign = VerticalAlign.Top;
 
-			global::System.Web.UI.WebControls.CheckBox cb = new global::System.Web.UI.WebControls.CheckBox();
+			CheckBox cb = new CheckBox();
 			cb.ID = "ShouldDisplay" + field.InternalName;
 			cb.Text = string.Empty;
 			cb.Checked = isChecked;
@@ -446,16 +446,16 @@ namespace EvneBex.SharePoint.SmartQuery
 
 			TableCell cellField = CreateFieldCell();
 
-			System.Web.UI.WebControls.Label lab = new global::System.Web.UI.WebControls.Label();
+			Label lab = new Label();
 			lab.Text = field.Title;
 			lab.AssociatedControlID = cb.ID;
 			cellField.Controls.Add(lab);
 			row.Controls.Add(cellField);
 
-			TableCell cellLocation = new global::System.Web.UI.WebControls.TableCell();
-			cellLocation.VerticalAlign = global::System.Web.UI.WebControls.VerticalAlign.Middle;
+			TableCell cellLocation = new TableCell();
+			cellLocation.VerticalAlign = VerticalAlign.Middle;
 			cellLocation.Attributes.Add("noWrap", "true");
-			global::System.Web.UI.WebControls.DropDownList dp = new global::System.Web.UI.WebControls.DropDownList();
+			DropDownList dp = new DropDownList();
 			SetFieldLocation(dp, MaxLength);
 			dp.ID = "ViewOrder" + Convert.ToString(_index);
 			dp.ToolTip = String.Format("Position from Left: {0}", field.Title);
@@ -625,7 +625,7 @@ namespace EvneBex.SharePoint.SmartQuery
 		public int Index { get; set; }
 	}
 
-	class ToolPartItemSeparator : global::System.Web.UI.WebControls.WebControl
+	class ToolPartItemSeparator : WebControl
 	{
 		protected override void Render(HtmlTextWriter output)
 		{
@@ -633,14 +633,14 @@ namespace EvneBex.SharePoint.SmartQuery
 		}
 	}
 
-	class HeaderTextControl : global::System.Web.UI.LiteralControl
+	class HeaderTextControl : LiteralControl
 	{
 		public HeaderTextControl(string text)
 			: base(text)
 		{
 		}
 
-		protected override void Render(global::System.Web.UI.HtmlTextWriter output)
+		protected override void Render(HtmlTextWriter output)
 		{
 			output.Write(String.Format("<b>{0}</b>", this.Text));
 		}
