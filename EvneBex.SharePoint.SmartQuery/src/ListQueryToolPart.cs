@@ -584,10 +584,8 @@ namespace EvneBex.SharePoint.SmartQuery
 					CheckBox cb = ctrl as CheckBox;
 					if (cb.Checked)
 					{
-						Control labelctrl = row.Cells[2].Controls[0];
-						string fieldTitle = (labelctrl as Label).Text;
-						Control ctrl2 = row.Cells[3].Controls[0];
-						int index = (ctrl2 as DropDownList).SelectedIndex;
+						string fieldTitle = (row.Cells[2].Controls[0] as Label).Text;
+						int index = (row.Cells[3].Controls[0] as DropDownList).SelectedIndex;
 						selectList.Add(new SelectedField { FieldName = fieldTitle, Index = index });
 					}
 				}
