@@ -60,13 +60,13 @@ namespace EvneBex.SharePoint.SmartQuery
 			get
 			{
 				EnsureChildControls();
-				object ctrl = _FieldRenderingControl.Value;
+				object fieldValue = _FieldRenderingControl.Value;
 
 				// A null or empty value yields null, meaning this input adds no condition to the
 				// filter.
-				if (ctrl != null)
+				if (fieldValue != null)
 				{
-					string value = ctrl.ToString();
+					string value = fieldValue.ToString();
 
 					if (!String.IsNullOrEmpty(value))
 					{

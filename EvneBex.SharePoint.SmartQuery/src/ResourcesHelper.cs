@@ -12,12 +12,12 @@ namespace EvneBex.SharePoint.SmartQuery
 			{
 				// Any missing, empty or failing lookup returns the key itself, so callers always
 				// get displayable text.
-				string br = HttpContext.GetGlobalResourceObject(resource, key) as string;
+				string text = HttpContext.GetGlobalResourceObject(resource, key) as string;
 
-				if (br == null || br == "")
+				if (text == null || text == "")
 					return key;
 
-				return br;
+				return text;
 			}
 			catch
 			{
@@ -27,15 +27,15 @@ namespace EvneBex.SharePoint.SmartQuery
 
 		public static string GetResourceString(string key, string defaultText)
 		{
-			string br = string.Empty;
+			string text = string.Empty;
 			try
 			{
-				br = HttpContext.GetGlobalResourceObject(resource, key) as string;
+				text = HttpContext.GetGlobalResourceObject(resource, key) as string;
 			}
 			catch { }
 
 			// Falls back to defaultText, or to the key when defaultText is empty.
-			if (br == null || br == "")
+			if (text == null || text == "")
 			{
 				if (string.IsNullOrEmpty(defaultText))
 					return key;
@@ -43,7 +43,7 @@ namespace EvneBex.SharePoint.SmartQuery
 					return defaultText;
 			}
 			else
-				return br;
+				return text;
 		}
 	}
 }
