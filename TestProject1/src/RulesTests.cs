@@ -12,8 +12,8 @@ using ListViewWebPart = Microsoft.SharePoint.WebPartPages.ListViewWebPart;
 using XsltListViewWebPart = Microsoft.SharePoint.WebPartPages.XsltListViewWebPart;
 
 namespace TestProject1 {
-	// The rules beneath the jobs: the CAML the library writes, the query manager's schema edits and the
-	// tool part's field matching.
+	// The rules beneath the searches: the CAML the library writes, the query manager's schema edits and
+	// the tool part's field matching.
 	[TestClass]
 	public class RulesTests {
 		const string Schema = "<View><Query><Where><Eq><FieldRef Name=\"Title\" /><Value Type=\"Text\">old</Value></Eq></Where></Query><ViewFields /><ViewEmpty /></View>";
